@@ -46,7 +46,7 @@ namespace SMSPanel.Common
             }
             catch (Exception exc)
             {
-                await QuickLog.Log("Audit_Insert error", QuickLog.GetExceptionErrorMessage(exc));
+                QuickLog.Log("Audit_Insert error", QuickLog.GetExceptionErrorMessage(exc));
             }
         }
     }

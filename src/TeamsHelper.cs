@@ -73,7 +73,7 @@ namespace SMSPanel.Common
             }
             catch (Exception exc)
             {
-                await Common.QuickLog.Log("ZoomSendMessage error", Common.QuickLog.GetExceptionErrorMessage(exc));
+                Common.QuickLog.Log("ZoomSendMessage error", Common.QuickLog.GetExceptionErrorMessage(exc));
                 throw;
             }
         }

@@ -1,0 +1,10 @@
+namespace SMSPanel.Common.Enums
+{
+    public enum OperatorType
+    {
+        Unknown,
+        HamraheAval,
+        Irancell,
+        Rightel,
+    }
+}

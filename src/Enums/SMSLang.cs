@@ -1,0 +1,8 @@
+namespace SMSPanel.Common.Enums
+{
+    public enum SMSLang
+    {
+        EN,
+        FA,
+    }
+}
