@@ -48,8 +48,7 @@ namespace SqlServerStub
                     if (!match.Success)
                         throw new NotSupportedException("The stand-in does not run: " + parameters[0].Value);
                     var number = (string)Find(procedure, parameters.Skip(2), match.Groups["parameter"].Value).Value;
-                    lock (_smsLines)
-                        reply.Column("SMSRoutes_ID", false, _smsLines.TryGetValue(number ?? "", out var route) ? new long[] { route } : new long[0], 0xFF);
+                    reply.Column("SMSRoutes_ID", false, _smsLines.TryGetValue(number ?? "", out var route) ? new long[] { route } : new long[0], 0xFF);
                     break;
 
                 case "dbo.uspaudit_insert":

@@ -303,7 +303,7 @@ namespace SqlServerStub
         }
 
         /// <summary>
-        /// A result set of one nullable INTN column (8 bytes, or 4 for an int column) and its rows.
+        /// A result set of one nullable INTN column (8 bytes, or 4 for an int column), its rows and the given DONE token.
         /// </summary>
         public Tokens Column(string name, bool bigint, IEnumerable<long> rows, byte doneToken)
         {
@@ -315,7 +315,7 @@ namespace SqlServerStub
                 Byte(0xD1).Byte(size).Bytes(BitConverter.GetBytes(row), 0, size);
                 count++;
             }
-            return doneToken == 0 ? this : Done(doneToken, 0x10, count);
+            return Done(doneToken, 0x10, count);
         }
     }
 }
