@@ -489,8 +489,8 @@ namespace SMSPanel.Common
         {
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Server.ClearError();
-            HttpContext.Current.Response.StatusCode = redirectCode;
             HttpContext.Current.Response.RedirectPermanent(url, false);
+            HttpContext.Current.Response.StatusCode = redirectCode;
             HttpContext.Current.ApplicationInstance.CompleteRequest();
         }
 

@@ -17,9 +17,10 @@ namespace SMSPanel.Common.Tests
         [Fact]
         public void RedirectToUrl_AnswersWithTheCodeAndLocation()
         {
-            var response = Host.Value.Get("redirect.test");
+            var response = Host.Value.Get("redirect.test", "301");
             Assert.Equal(301, response.Status);
             Assert.Equal("https://example.com/sms?id=1", response.Headers["Location"]);
+            Assert.Equal(302, Host.Value.Get("redirect.test", "302").Status);
         }
 
         [Fact]
@@ -54,7 +55,7 @@ namespace SMSPanel.Common.Tests
             switch (Path.GetFileNameWithoutExtension(context.Request.Path))
             {
                 case "redirect":
-                    CommonHelper.RedirectToUrl("https://example.com/sms?id=1", 301);
+                    CommonHelper.RedirectToUrl("https://example.com/sms?id=1", int.Parse(context.Request.QueryString.ToString()));
                     break;
                 case "nocache":
                     new HttpContextWrapper(context).DisableBrowserCache();
