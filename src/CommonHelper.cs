@@ -477,7 +477,7 @@ namespace SMSPanel.Common
         /// <returns></returns>
         public static string MakeUrlAsHttps(Uri uri)
         {
-            return uri.ToString().ToLower().Replace("http:", "https:");
+            return uri.ToString().Replace("http:", "https:");
         }
 
         /// <summary>

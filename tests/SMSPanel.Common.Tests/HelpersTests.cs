@@ -45,7 +45,7 @@ namespace SMSPanel.Common.Tests
         public void TextHelpers()
         {
             Assert.Equal("سلام x", CommonHelper.DecodeEncodedNonAsciiCharacters(@"\u0633\u0644\u0627\u0645 x"));
-            Assert.Equal("https://example.com/a?b=1", CommonHelper.MakeUrlAsHttps(new Uri("http://Example.com/A?b=1")));
+            Assert.Equal("https://example.com/A?b=Token", CommonHelper.MakeUrlAsHttps(new Uri("http://Example.com/A?b=Token")));
 
             var exception = new InvalidOperationException("outer", new ArgumentException("inner cause"));
             Assert.Contains("inner cause", CommonHelper.GetExceptionErrorMessage(exception));
