@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using Dapper;
 
 namespace SMSPanel.Common
@@ -41,7 +42,7 @@ namespace SMSPanel.Common
                     var closeString = "}";
                     if (!string.IsNullOrEmpty(link))
                     {
-                        closeString = ",\"Link\":\"" + link + "\"}";
+                        closeString = ",\"Link\":\"" + HttpUtility.JavaScriptStringEncode(link) + "\"}";
                     }
                     if (string.IsNullOrEmpty(title))
                     {
@@ -51,12 +52,9 @@ namespace SMSPanel.Common
                     {
                         description = "-";
                     }
-                    // Line breaks are stripped because the JSON is built by hand and raw newlines
-                    // inside a string value are not valid JSON.
+                    // Line breaks are stripped; the texts are escaped for JSON below.
                     description = description.Replace("\r", "").Replace("\n", "");
-                    // Title, description and link are concatenated without escaping, so a quote or
-                    // backslash in them yields invalid JSON.
-                    string pContent = "{\"Title\":\"" + title + "\",\r\n                    \"Description\":\"" + description + "\"" + closeString;
+                    string pContent = "{\"Title\":\"" + HttpUtility.JavaScriptStringEncode(title) + "\",\r\n                    \"Description\":\"" + HttpUtility.JavaScriptStringEncode(description) + "\"" + closeString;
                     var request = new HttpRequestMessage
                     {
                         Method = HttpMethod.Post,

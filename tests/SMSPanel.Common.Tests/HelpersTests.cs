@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using SMSPanel.Common.Enums;
 using SMSPanel.Common.Extensions;
 using Xunit;
@@ -124,6 +127,27 @@ namespace SMSPanel.Common.Tests
                 Assert.True(WebClientWithTimeout.InvokeUrl($"http://127.0.0.1:{port}/"));
             }
             Assert.False(WebClientWithTimeout.InvokeUrl($"http://127.0.0.1:{FreePort()}/", 2));
+        }
+
+        [Fact]
+        public void TeamsAlert_IsValidJsonWithQuotesAndBackslashes()
+        {
+            var port = FreePort();
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Start();
+                var body = listener.GetContextAsync().ContinueWith(task =>
+                {
+                    var text = new StreamReader(task.Result.Request.InputStream).ReadToEnd();
+                    task.Result.Response.Close();
+                    return text;
+                });
+                var send = typeof(TeamsHelper).GetMethod("ZoomSendMessage", BindingFlags.NonPublic | BindingFlags.Static);
+                ((Task)send.Invoke(null, new object[] { $"http://127.0.0.1:{port}/", "token", "Error \"send\"", @"at C:\sms\send.cs", "" })).Wait();
+                var alert = body.Result.ParseJSON<Dictionary<string, string>>();
+                Assert.Equal(("Error \"send\"", @"at C:\sms\send.cs"), (alert["Title"], alert["Description"]));
+            }
         }
 
         private static int FreePort()
