@@ -1,10 +1,13 @@
+using System.Configuration;
+
 namespace SMSPanel.Common.Helpers
 {
     public static class GetConnectionString
     {
         /// <summary>
-        /// Hard-coded alternative to the config-file connection string used by AuditHelper.
+        /// Alternative to the config-file connection string used by AuditHelper, read from the
+        /// config file's connection string "SmsPanelConnection".
         /// </summary>
-        public static string SmsPanelConnection = "Data Source=192.168.110.100,8118;Initial Catalog=smspanel;Max Pool Size=6000;User=sa;Password=YOUR_PASSWORD;multipleactiveresultsets=True;";
+        public static string SmsPanelConnection = ConfigurationManager.ConnectionStrings["SmsPanelConnection"]?.ConnectionString;
     }
 }
