@@ -216,7 +216,7 @@ namespace SMSPanel.Common
 
             if (strDate.Length == 1)
                 strDate = persianDate.Split('-');
-            else if (strDate.Length != 3)
+            if (strDate.Length != 3)
                 return null;
 
             int[] parseDate = Array.ConvertAll(strDate, int.Parse);
@@ -271,7 +271,7 @@ namespace SMSPanel.Common
             string[] strDate = strDateOnly.Split('/');
             if (strDate.Length == 1)
                 strDate = strDateOnly.Split('-');
-            else if (strDate.Length != 3)
+            if (strDate.Length != 3)
                 return null;
 
             int[] parseDate = Array.ConvertAll(strDate, int.Parse);
@@ -461,7 +461,7 @@ namespace SMSPanel.Common
         {
             return Regex.Replace(
                 value,
-                @"\\u(?<Value>[a-zA-Z0-9]{4})",
+                @"\\u(?<Value>[a-fA-F0-9]{4})",
                 m => ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
         }
 
