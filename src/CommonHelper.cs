@@ -105,7 +105,7 @@ namespace SMSPanel.Common
                     if (len <= 134)
                         result = 2;
                     else
-                        result = (int)Math.Ceiling((len - 134d) / 67d * 1d) + 2;
+                        result = (int)Math.Ceiling((len - 134d) / 67d) + 2;
                 }
                 //English
                 else
@@ -113,14 +113,14 @@ namespace SMSPanel.Common
                     if (len <= 160)
                         result = 1;
                     else
-                        result = (int)Math.Ceiling((len - 160d) / 152d * 1d) + 1;
+                        result = (int)Math.Ceiling((len - 160d) / 152d) + 1;
                 }
             }
             //other routes
             else
             {
                 //`Test test test test test test test test test test test test test test test test t` --> 2 page = 66*2=132
-                result = (int)Math.Ceiling(len * 1d / 66d * 1d);
+                result = (int)Math.Ceiling(len / 66d);
             }
 
             return result;
@@ -237,7 +237,7 @@ namespace SMSPanel.Common
 
             PersianCalendar pc = new PersianCalendar();
 
-            yearPersian = yearPersian < 100 ? (((pc.GetYear(DateTime.Now)) / 100) * 100) + yearPersian : yearPersian; ;
+            yearPersian = yearPersian < 100 ? ((pc.GetYear(DateTime.Now) / 100) * 100) + yearPersian : yearPersian;
 
             return pc.ToDateTime(
                     yearPersian,
@@ -317,7 +317,7 @@ namespace SMSPanel.Common
 
             PersianCalendar pc = new PersianCalendar();
 
-            yearPersian = yearPersian < 100 ? (((pc.GetYear(DateTime.Now)) / 100) * 100) + yearPersian : yearPersian;
+            yearPersian = yearPersian < 100 ? ((pc.GetYear(DateTime.Now) / 100) * 100) + yearPersian : yearPersian;
 
             return pc.ToDateTime(
                     yearPersian,
