@@ -412,9 +412,9 @@ namespace SMSPanel.Common
             var hash = String.Empty;
 
             byte[] crypto = crypt.ComputeHash(Encoding.UTF8.GetBytes(text), 0, Encoding.UTF8.GetByteCount(text));
-            foreach (byte bit in crypto)
+            foreach (byte hashByte in crypto)
             {
-                hash += bit.ToString("x2");
+                hash += hashByte.ToString("x2");
             }
 
             return hash;
@@ -440,16 +440,16 @@ namespace SMSPanel.Common
         {
             byte[] bytes = Encoding.Unicode.GetBytes(password);
             byte[] saltBytes = Convert.FromBase64String(salt);
-            byte[] buffer4;
+            byte[] hashBytes;
 
-            byte[] dst = new byte[saltBytes.Length + bytes.Length];
-            Buffer.BlockCopy(saltBytes, 0, dst, 0, saltBytes.Length);
-            Buffer.BlockCopy(bytes, 0, dst, saltBytes.Length, bytes.Length);
+            byte[] saltedPassword = new byte[saltBytes.Length + bytes.Length];
+            Buffer.BlockCopy(saltBytes, 0, saltedPassword, 0, saltBytes.Length);
+            Buffer.BlockCopy(bytes, 0, saltedPassword, saltBytes.Length, bytes.Length);
 
             using (HashAlgorithm hash = HashAlgorithm.Create("SHA1"))
-                buffer4 = hash.ComputeHash(dst);
+                hashBytes = hash.ComputeHash(saltedPassword);
 
-            return Convert.ToBase64String(buffer4);
+            return Convert.ToBase64String(hashBytes);
         }
 
         /// <summary>
