@@ -60,10 +60,10 @@ namespace SMSPanel.Common
                         CommandText = "dbo.uspQuickLogs_Insert"
                     })
                     {
-                        var parameter = new SqlParameter { ParameterName = "subject", Value = subject };
-                        var parameter2 = new SqlParameter { ParameterName = "description", Value = description };
-                        sqlCommand.Parameters.Add(parameter);
-                        sqlCommand.Parameters.Add(parameter2);
+                        var subjectParameter = new SqlParameter { ParameterName = "subject", Value = subject };
+                        var descriptionParameter = new SqlParameter { ParameterName = "description", Value = description };
+                        sqlCommand.Parameters.Add(subjectParameter);
+                        sqlCommand.Parameters.Add(descriptionParameter);
                         sqlCommand.ExecuteNonQuery();
                     }
                 }
@@ -96,14 +96,14 @@ namespace SMSPanel.Common
                         CommandText = "dbo.uspQuickLogs_Exists"
                     })
                     {
-                        var parameter = new SqlParameter { ParameterName = "subject", Value = subject };
-                        var parameter2 = new SqlParameter { ParameterName = "description", Value = description };
+                        var subjectParameter = new SqlParameter { ParameterName = "subject", Value = subject };
+                        var descriptionParameter = new SqlParameter { ParameterName = "description", Value = description };
 
-                        var pResult = new SqlParameter() { ParameterName = "result", Value = false, Direction = ParameterDirection.Output };
+                        var resultParameter = new SqlParameter() { ParameterName = "result", Value = false, Direction = ParameterDirection.Output };
 
-                        sqlCommand.Parameters.Add(parameter);
-                        sqlCommand.Parameters.Add(parameter2);
-                        sqlCommand.Parameters.Add(pResult);
+                        sqlCommand.Parameters.Add(subjectParameter);
+                        sqlCommand.Parameters.Add(descriptionParameter);
+                        sqlCommand.Parameters.Add(resultParameter);
                         sqlCommand.ExecuteNonQuery();
 
                         result = (bool)sqlCommand.Parameters["result"].Value;
