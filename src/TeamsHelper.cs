@@ -66,12 +66,12 @@ namespace SMSPanel.Common
                     };
                     // The response status is not checked; only exceptions reach the catch, which
                     // logs and rethrows to the caller.
-                    var response = await httpClient.SendAsync(request);
+                    await httpClient.SendAsync(request);
                 }
             }
             catch (Exception exc)
             {
-                Common.QuickLog.Log("ZoomSendMessage error", Common.QuickLog.GetExceptionErrorMessage(exc));
+                QuickLog.Log("ZoomSendMessage error", QuickLog.GetExceptionErrorMessage(exc));
                 throw;
             }
         }
